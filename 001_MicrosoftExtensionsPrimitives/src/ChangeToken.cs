@@ -1,0 +1,60 @@
+using System;
+
+namespace Microsoft.Extensions.Primitives;
+
+/// <summary>
+/// Propagates notifications that a change has occurred.
+/// </summary>
+public static class ChangeToken
+{
+    private sealed class ChangeTokenRegistration<TState> : IDisposable
+    {
+        private readonly Func<IChangeToken> _changeTokenProducer;
+        private readonly Action<TState?> _changeTokenConsumer;
+        private readonly TState? _state;
+        private IDisposable? _disposable;
+        private bool _disposed;
+
+        public ChangeTokenRegistration(Func<IChangeToken> changeTokenProducer, Action<TState?> changeTokenConsumer, TState? state)
+        {
+            _changeTokenProducer = changeTokenProducer;
+            _changeTokenConsumer = changeTokenConsumer;
+            _state = state;
+
+            // The producer runs once during construction; if it throws, no registration object is
+            // returned.
+            IChangeToken token = changeTokenProducer();
+            RegisterChangeTokenCallback(token);
+        }
+
+        private void RegisterChangeTokenCallback(IChangeToken token)
+        {
+            _disposable = token.RegisterChangeCallback(
+                s => ((ChangeTokenRegistration<TState>)s!).OnChangeTokenFired(),
+                state: this);
+        }
+
+        /// <summary>
+        /// Each firing invokes the consumer, then asks the producer for a fresh token and registers
+        /// on it, so notification continues across single-use tokens.
+        /// </summary>
+        private void OnChangeTokenFired()
+        {
+            // Once disposed, the chain stops here and no new token is requested or registered.
+            if (!_disposed)
+            {
+                _changeTokenConsumer(_state);
+                IChangeToken token = _changeTokenProducer();
+                RegisterChangeTokenCallback(token);
+            }
+        }
+
+        public void Dispose()
+        {
+            // The flag is set before disposing the current registration so a callback already in
+            // flight does not re-register.
+            _disposed = true;
+            _disposable?.Dispose();
+        }
+    }
+}
