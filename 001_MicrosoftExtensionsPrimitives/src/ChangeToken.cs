@@ -7,6 +7,19 @@ namespace Microsoft.Extensions.Primitives;
 /// </summary>
 public static class ChangeToken
 {
+    /// <summary>
+    /// Calls <paramref name="changeTokenConsumer"/> with <paramref name="state"/> each time the token
+    /// from <paramref name="changeTokenProducer"/> changes, then watches a fresh token from it.
+    /// </summary>
+    /// <param name="changeTokenProducer">Makes the token to watch, once now and again after each change.</param>
+    /// <param name="changeTokenConsumer">Called on each change.</param>
+    /// <param name="state">The value handed to <paramref name="changeTokenConsumer"/>.</param>
+    /// <returns>An <see cref="IDisposable"/> that stops the notifications when disposed.</returns>
+    public static IDisposable OnChange<TState>(Func<IChangeToken> changeTokenProducer, Action<TState?> changeTokenConsumer, TState? state)
+    {
+        return new ChangeTokenRegistration<TState>(changeTokenProducer, changeTokenConsumer, state);
+    }
+
     private sealed class ChangeTokenRegistration<TState> : IDisposable
     {
         private readonly Func<IChangeToken> _changeTokenProducer;

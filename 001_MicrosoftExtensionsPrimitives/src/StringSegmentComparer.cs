@@ -53,6 +53,19 @@ public partial class StringSegmentComparer : IComparer<StringSegment>
     public static StringSegmentComparer InvariantCultureIgnoreCase { get; } = new StringSegmentComparer(StringComparer.InvariantCultureIgnoreCase);
 
     /// <summary>
+    /// Compares the text of two segments with the underlying <see cref="StringComparer"/>; where
+    /// that finds them equal, <see cref="LengthStartCompare"/> decides.
+    /// </summary>
+    /// <param name="x">The first segment.</param>
+    /// <param name="y">The second segment.</param>
+    /// <returns>Less than zero where <paramref name="x"/> sorts first, zero where both are the same, more than zero otherwise.</returns>
+    public int Compare(StringSegment x, StringSegment y)
+    {
+        int result = _comparer.Compare(x.Value, y.Value);
+        return result != 0 ? result : LengthStartCompare(x, y);
+    }
+
+    /// <summary>
     /// Tie-breaker ordering, first by Length and then by StartIndex, giving -1, 0 or 1. For
     /// example, lengths 3 and 5 give -1 without examining start indexes; equal lengths with starts
     /// 2 and 7 also give -1.
