@@ -86,6 +86,9 @@ public class CustomWindowPlain : Window
 
         bool modal = IsModal();
 
+        ShowOkButton(modal && ShowOk);
+        ShowCancelButton(modal || ShowCancel);
+        ShowCloseButton(!modal && !ShowCancel);
         ShowTitleMinimizeButton(ShowInTaskbar);
         ShowTitleRestoreButton(!modal); // if the window is displayed modally, the maximized option is disabled
         ShowTitleCloseButton(true);
