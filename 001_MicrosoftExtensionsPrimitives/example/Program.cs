@@ -25,18 +25,19 @@ foreach (StringSegment segment in segments)
     Console.WriteLine($"{segment.Value} (start {segment.StartIndex})");
 }
 
-// Each change asks the producer for a fresh composite of two fresh sources.
-var sources = new CancellationTokenSource[2];
+// Each change asks the producer for a fresh composite of two fresh sources, before the consumer
+// runs; the consumer reports on the pair that was watched until then.
+CancellationTokenSource[] sources = [], watched = [];
 IChangeToken Produce()
 {
-    sources[0] = new CancellationTokenSource();
-    sources[1] = new CancellationTokenSource();
+    watched = sources;
+    sources = [new CancellationTokenSource(), new CancellationTokenSource()];
     return new CompositeChangeToken([new CancellationChangeToken(sources[0].Token), new CancellationChangeToken(sources[1].Token)]);
 }
 
 using IDisposable watch = ChangeToken.OnChange(
     Produce,
-    (CancellationTokenSource[]? watched) => Console.WriteLine($"Change notified: source {Array.FindIndex(watched!, s => s.IsCancellationRequested) + 1} of 2 was cancelled"),
-    sources);
+    (int count) => Console.WriteLine($"Change notified: source {Array.FindIndex(watched, s => s.IsCancellationRequested) + 1} of {count} was cancelled"),
+    2);
 sources[1].Cancel();
 return 0;

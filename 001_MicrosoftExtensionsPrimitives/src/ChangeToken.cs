@@ -48,16 +48,17 @@ public static class ChangeToken
         }
 
         /// <summary>
-        /// Each firing invokes the consumer, then asks the producer for a fresh token and registers
-        /// on it, so notification continues across single-use tokens.
+        /// Each firing asks the producer for a fresh token, invokes the consumer, then registers on
+        /// that token, so notification continues across single-use tokens and a change made while
+        /// the consumer runs fires the fresh token.
         /// </summary>
         private void OnChangeTokenFired()
         {
             // Once disposed, the chain stops here and no new token is requested or registered.
             if (!_disposed)
             {
-                _changeTokenConsumer(_state);
                 IChangeToken token = _changeTokenProducer();
+                _changeTokenConsumer(_state);
                 RegisterChangeTokenCallback(token);
             }
         }

@@ -17,7 +17,6 @@ public class CompositeChangeToken : IChangeToken
     private bool _hasChanged;
     private ImmutableArray<IChangeToken> _changeTokens;
     private CancellationToken _cancellationTokenSource;
-    private CancellationTokenRegistration _cancellationTokenRegistration;
     private readonly bool _activeChangeCallbacks;
     private object? _disposables;
 
@@ -103,7 +102,9 @@ public class CompositeChangeToken : IChangeToken
         {
             var local = new CancellationTokenSource();
             _cancellationTokenSource = local.Token;
-            _cancellationTokenRegistration = _cancellationTokenSource.Register(callback, state);
+            // The registration stays local to this call, so a concurrent first registration cannot
+            // overwrite it.
+            var registration = local.Token.Register(callback, state);
             int length = _changeTokens.Length;
             for (int i = 0; i < length; i++)
             {
@@ -121,8 +122,8 @@ public class CompositeChangeToken : IChangeToken
                     {
                         if (HasChanged)
                         {
-                            _cancellationTokenRegistration.Dispose();
                             local.Cancel();
+                            registration.Dispose();
                         }
                     }, state: null);
                 }
@@ -134,12 +135,12 @@ public class CompositeChangeToken : IChangeToken
             if (disposables is null)
             {
                 // We won the race, return the new cancellation token registration as it hasn't been disposed yet.
-                return _cancellationTokenRegistration;
+                return registration;
             }
 
             // Losing the race releases this call's registration on the discarded source, and the
             // callback is then registered on the winning source below.
-            _cancellationTokenRegistration.Dispose();
+            registration.Dispose();
         }
 
         // A registration made after cancellation has occurred runs the callback immediately.

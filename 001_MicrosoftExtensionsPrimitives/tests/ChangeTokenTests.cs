@@ -25,4 +25,32 @@ public class ChangeTokenTests
         source.Cancel();
         Assert.Equal(2, seen.Count);
     }
+
+    [Fact]
+    public void ChangeWhileConsumerRunsIsNotLost()
+    {
+        CancellationTokenSource source = new();
+        int calls = 0;
+        void Change()
+        {
+            var old = source;
+            source = new CancellationTokenSource();
+            old.Cancel();
+        }
+
+        using var registration = ChangeToken.OnChange(
+            () => new CancellationChangeToken(source.Token),
+            (int _) =>
+            {
+                if (++calls == 1)
+                {
+                    Change();
+                }
+            },
+            0);
+
+        Change();
+
+        Assert.Equal(2, calls);
+    }
 }

@@ -80,7 +80,7 @@ namespace MeltaDex.Controls
         /// <summary>
         /// Runs after OnApplyTemplate, so the button fields are set by now if the template has
         /// them. In a modal window Cancel and OK replace Close, and restore is hidden; minimize
-        /// follows ShowInTaskbar.
+        /// follows ShowInTaskbar. ShowTitleButtons false hides all three title buttons.
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
@@ -88,9 +88,9 @@ namespace MeltaDex.Controls
             ShowOkButton(isModal && ShowOk);
             ShowCancelButton(isModal);
             ShowCloseButton(!isModal);
-            ShowTitleMinimizeButton(ShowInTaskbar);
-            ShowTitleRestoreButton(!isModal);
-            ShowTitleCloseButton(true);
+            ShowTitleMinimizeButton(ShowTitleButtons && ShowInTaskbar);
+            ShowTitleRestoreButton(ShowTitleButtons && !isModal);
+            ShowTitleCloseButton(ShowTitleButtons);
 
             // Hooked after load so the arrow reset only starts once the window is on screen.
             PreviewMouseMove += OnPreviewMouseMove;
@@ -129,8 +129,7 @@ namespace MeltaDex.Controls
             {
                 SetValue(ShowTitleButtonsProperty, value);
                 // The setter applies visibility directly. A value set through XAML binding or a
-                // style goes through SetValue and skips this, and Window_Loaded later resets all
-                // three buttons on its own rules anyway.
+                // style goes through SetValue and skips this; Window_Loaded then reads it.
                 SetTitleButtons(value);
             }
         }
@@ -320,7 +319,7 @@ namespace MeltaDex.Controls
         }
         private void Resizeing_Form(object sender, MouseEventArgs e)
         {
-            if (ResizeInProcess)
+            if (ResizeInProcess && e.LeftButton == MouseButtonState.Pressed)
             {
                 if (sender is System.Windows.Shapes.Rectangle senderRect)
                 {

@@ -94,9 +94,9 @@ namespace MeltaDex.Controls
             ShowOkButton(isModal && ShowOk);
             ShowCancelButton(isModal || ShowCancel);
             ShowCloseButton(!isModal && !ShowCancel);
-            ShowTitleMinimizeButton(ShowInTaskbar);
-            ShowTitleRestoreButton(!isModal);
-            ShowTitleCloseButton(true);
+            ShowTitleMinimizeButton(ShowTitleButtons && ShowInTaskbar);
+            ShowTitleRestoreButton(ShowTitleButtons && !isModal);
+            ShowTitleCloseButton(ShowTitleButtons);
 
             PreviewMouseMove += OnPreviewMouseMove;
         }
@@ -184,8 +184,8 @@ namespace MeltaDex.Controls
             get => (bool)GetValue(ShowTitleButtonsProperty);
             set
             {
-                // Only setting the property through this CLR setter updates the buttons.
-                // Window_Loaded later overrides all three buttons on its own rules.
+                // Only setting the property through this CLR setter updates the buttons at once.
+                // Window_Loaded shows them only while the property is true.
                 SetValue(ShowTitleButtonsProperty, value);
                 SetTitleButtons(value);
             }
@@ -374,7 +374,7 @@ namespace MeltaDex.Controls
         }
         private void Resizeing_Form(object sender, MouseEventArgs e)
         {
-            if (ResizeInProcess)
+            if (ResizeInProcess && e.LeftButton == MouseButtonState.Pressed)
             {
                 if (sender is System.Windows.Shapes.Rectangle senderRect)
                 {

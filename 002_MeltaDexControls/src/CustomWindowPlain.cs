@@ -77,8 +77,9 @@ public class CustomWindowPlain : Window
     }
 
     /// <summary>
-    /// This runs after OnApplyTemplate, so it overrides visibility set earlier, including by
-    /// ShowTitleButtons. A window without a taskbar entry gets no minimize button.
+    /// This runs after OnApplyTemplate, so it overrides visibility set earlier. The title buttons
+    /// show only while ShowTitleButtons is true. A window without a taskbar entry gets no minimize
+    /// button.
     /// </summary>
     private void Window_Loaded(object? sender, RoutedEventArgs e)
     {
@@ -89,9 +90,9 @@ public class CustomWindowPlain : Window
         ShowOkButton(modal && ShowOk);
         ShowCancelButton(modal || ShowCancel);
         ShowCloseButton(!modal && !ShowCancel);
-        ShowTitleMinimizeButton(ShowInTaskbar);
-        ShowTitleRestoreButton(!modal); // if the window is displayed modally, the maximized option is disabled
-        ShowTitleCloseButton(true);
+        ShowTitleMinimizeButton(ShowTitleButtons && ShowInTaskbar);
+        ShowTitleRestoreButton(ShowTitleButtons && !modal); // if the window is displayed modally, the maximized option is disabled
+        ShowTitleCloseButton(ShowTitleButtons);
 
         PreviewMouseMove += OnPreviewMouseMove;
     }
@@ -157,7 +158,8 @@ public class CustomWindowPlain : Window
 
     /// <summary>
     /// XAML and bindings set the dependency property directly and skip this setter, so
-    /// SetTitleButtons runs only when the property is assigned from code.
+    /// SetTitleButtons runs only when the property is assigned from code; Window_Loaded reads the
+    /// property either way.
     /// </summary>
     public bool ShowTitleButtons
     {
@@ -390,7 +392,7 @@ public class CustomWindowPlain : Window
     /// </summary>
     private void Resizeing_Form(object sender, MouseEventArgs e)
     {
-        if (ResizeInProcess)
+        if (ResizeInProcess && e.LeftButton == MouseButtonState.Pressed)
         {
             Rectangle? senderRect = sender as Rectangle;
 
