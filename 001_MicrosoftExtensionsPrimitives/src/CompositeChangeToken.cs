@@ -16,9 +16,9 @@ public class CompositeChangeToken : IChangeToken
 {
     private bool _hasChanged;
     private ImmutableArray<IChangeToken> _changeTokens;
-    private CancellationToken _cancellationTokenSource;
+    private CancellationToken _cancellationToken;
     private readonly bool _activeChangeCallbacks;
-    private object? _disposables;
+    private CancellationTokenSource? _cancellationTokenSource;
 
     /// <summary>
     /// Creates a new instance of <see cref="CompositeChangeToken"/>.
@@ -97,11 +97,11 @@ public class CompositeChangeToken : IChangeToken
 
         // All consumer callbacks share one CancellationTokenSource, created lazily on the first
         // registration.
-        var disposables = _disposables;
-        if (disposables is null)
+        var cancellationTokenSource = _cancellationTokenSource;
+        if (cancellationTokenSource is null)
         {
             var local = new CancellationTokenSource();
-            _cancellationTokenSource = local.Token;
+            _cancellationToken = local.Token;
             // The registration stays local to this call, so a concurrent first registration cannot
             // overwrite it.
             var registration = local.Token.Register(callback, state);
@@ -131,8 +131,8 @@ public class CompositeChangeToken : IChangeToken
 
             // Concurrent first registrations may each build a source; only the one published here
             // is kept.
-            disposables = Interlocked.CompareExchange(ref _disposables, local, null);
-            if (disposables is null)
+            cancellationTokenSource = Interlocked.CompareExchange(ref _cancellationTokenSource, local, null);
+            if (cancellationTokenSource is null)
             {
                 // We won the race, return the new cancellation token registration as it hasn't been disposed yet.
                 return registration;
@@ -144,6 +144,6 @@ public class CompositeChangeToken : IChangeToken
         }
 
         // A registration made after cancellation has occurred runs the callback immediately.
-        return ((CancellationTokenSource)disposables).Token.Register(callback, state);
+        return cancellationTokenSource.Token.Register(callback, state);
     }
 }

@@ -1,7 +1,5 @@
 using System;
-using System.Buffers;
 using System.Collections.Generic;
-using Microsoft.Extensions.Primitives;
 
 namespace Microsoft.Extensions.Primitives;
 
