@@ -7,7 +7,6 @@ using System.Windows.Shapes;
 using System;
 using System.Windows.Interop;
 using System.Windows.Input;
-using System.Windows.Media.Effects;
 
 namespace MeltaDex.Controls
 {
@@ -361,7 +360,7 @@ namespace MeltaDex.Controls
                         }
 
                     }
-                    if (senderRect.Name.ToLower().Contains("top", StringComparison.OrdinalIgnoreCase))
+                    if (senderRect.Name.Contains("top", StringComparison.OrdinalIgnoreCase))
                     {
                         h2 -= 5;
                         // Same as the left edge, applied to Height and Top. If outside

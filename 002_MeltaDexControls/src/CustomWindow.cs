@@ -413,7 +413,7 @@ namespace MeltaDex.Controls
                         }
 
                     }
-                    if (senderRect.Name.ToLower().Contains("top", StringComparison.OrdinalIgnoreCase))
+                    if (senderRect.Name.Contains("top", StringComparison.OrdinalIgnoreCase))
                     {
                         h2 -= 5;
                         // Same as the left edge, applied to Height and Top, bounded by MinHeight

@@ -140,8 +140,8 @@ public class CustomWindowPlain : Window
     /// </summary>
     private bool IsModal()
     {
-        var _showingAsDialog = typeof(Window).GetField("_showingAsDialog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-        return _showingAsDialog?.GetValue(this) is bool showingAsDialog && showingAsDialog;
+        var field = typeof(Window).GetField("_showingAsDialog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        return field?.GetValue(this) is bool showingAsDialog && showingAsDialog;
     }
 
     public bool ShowOk
@@ -436,15 +436,15 @@ public class CustomWindowPlain : Window
                         Height = height;
                     }
                 }
-                if (senderRect.Name.ToLower().Contains("top", StringComparison.OrdinalIgnoreCase))
+                if (senderRect.Name.Contains("top", StringComparison.OrdinalIgnoreCase))
                 {
                     // This mirrors the left edge: Top moves by the offset and Height absorbs it.
                     // The check is against MinHeight and MaxHeight.
                     height -= 5;
-                    tempWidth = Height - height;
-                    if (tempWidth > MinHeight && tempWidth < MaxHeight)
+                    double tempHeight = Height - height;
+                    if (tempHeight > MinHeight && tempHeight < MaxHeight)
                     {
-                        Height = tempWidth;
+                        Height = tempHeight;
                         Top += height;
                     }
                 }
